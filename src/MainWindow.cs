@@ -380,8 +380,11 @@ namespace MXFReadGUI
                     
                 }
 
-                // The compliance check and the PDF report are reached only when the logo is
-                // visible.
+                // Every value is read now, so the logo and the compliance box are shown, and the
+                // compliance check runs and the PDF report is enabled. A read that threw above
+                // leaves them hidden, as ClearValues set them.
+                zdflogo.Visibility = System.Windows.Visibility.Visible;
+                jalrinoComplianceBox.Visibility = System.Windows.Visibility.Visible;
                 if(zdflogo.Visibility != System.Windows.Visibility.Hidden)
                 {
                     DoComplianceCheck(xdoc);
