@@ -267,6 +267,7 @@ namespace MXFReadGUI
                 MessageBox.Show(xdoc.XPathSelectElement("mxfread/error", nsManager).Value, "MXFRead GUI " + productVersion);
 
                 Application.Current.Shutdown();
+                return;
             }
             catch
             {
