@@ -63,13 +63,13 @@ namespace MXFReadGUI
 
             // The multichannel warning is set here but never reset per track. Only ClearValues
             // empties it, so one multichannel track keeps it shown for the whole file.
-            if (int.Parse(el.Attribute("channels").Value.ToString()) > 1)
+            if (int.Parse(el.Attribute("channels").Value) > 1)
             {
                 warningLabel.Content = "WARNING: One or more Audiotracks have Multichannel Layout!";
-                info.Content = el.Attribute("type").Value.ToString() + " " + el.Attribute("layout").Value.ToString() + " (" + el.Attribute("channels").Value.ToString() + " ch) " + el.Attribute("bitdepth").Value.ToString() + "bit " + rateString + "kHz";
+                info.Content = el.Attribute("type").Value + " " + el.Attribute("layout").Value + " (" + el.Attribute("channels").Value + " ch) " + el.Attribute("bitdepth").Value + "bit " + rateString + "kHz";
             } else
             {
-                info.Content = el.Attribute("type").Value.ToString() + " " + el.Attribute("layout").Value.ToString() + " " + el.Attribute("bitdepth").Value.ToString() + "bit " + rateString + "kHz";
+                info.Content = el.Attribute("type").Value + " " + el.Attribute("layout").Value + " " + el.Attribute("bitdepth").Value + "bit " + rateString + "kHz";
             }
 
             
@@ -314,8 +314,8 @@ namespace MXFReadGUI
                 miColorInfoTransfer.Content = xdoc.XPathSelectElement("mxfread/micolortransfer", nsManager).Value;
                 miColorInfoMatrix.Content = xdoc.XPathSelectElement("mxfread/micolormatrix", nsManager).Value;
 
-                mxfInfoResolution.Content = xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value.ToString() +"x"+ xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value.ToString();
-                mxfInfoEditRate.Content = xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value.ToString() +"/"+ xdoc.XPathSelectElement("mxfread/editrateden", nsManager).Value.ToString();
+                mxfInfoResolution.Content = xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value +"x"+ xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value;
+                mxfInfoEditRate.Content = xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value +"/"+ xdoc.XPathSelectElement("mxfread/editrateden", nsManager).Value;
                 mxfInfoScantype.Content = xdoc.XPathSelectElement("mxfread/scantype", nsManager).Value;
                 mxfInfoDuration.Content = xdoc.XPathSelectElement("mxfread/duration", nsManager).Value;
                 mxfInfoTCStart.Content = xdoc.XPathSelectElement("mxfread/tcstart", nsManager).Value;
@@ -326,7 +326,7 @@ namespace MXFReadGUI
                 foreach (XElement el in xdoc.XPathSelectElement("mxfread/audiotracks", nsManager).Elements("track"))
                 {
 
-                    switch (el.Attribute("nr").Value.ToString())
+                    switch (el.Attribute("nr").Value)
                     {
                         
                         case "1":
@@ -414,7 +414,7 @@ namespace MXFReadGUI
                 // The UHD rule is 3840x2160 at 50, Legal range, BT.2020 primaries, HLG transfer,
                 // BT.2020 non-constant matrix, and OP1A either open/incomplete or closed/complete
                 // with the "(FW)" suffix.
-                if(xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value.ToString() == "50" && xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value.ToString() == "3840" && xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value.ToString() == "2160" &&
+                if(xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value == "50" && xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value == "3840" && xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value == "2160" &&
                     mxfColorInfoRange.Content.ToString() == "Legal"
                     && miColorInfoRange.Content.ToString() == "Legal"
                     && mxfColorInfoPrimaries.Content.ToString() == "BT.2020"
@@ -439,7 +439,7 @@ namespace MXFReadGUI
             }
 
             //JALRINO Tehno Compliance for AVC Intra 1080
-            if(mxfInfoEssenceCodingLabel.Content.ToString() == "AVCIntra Class 100 1080p" && xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value.ToString() == "50" && xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value.ToString() == "1920" && xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value.ToString() == "1080" &&
+            if(mxfInfoEssenceCodingLabel.Content.ToString() == "AVCIntra Class 100 1080p" && xdoc.XPathSelectElement("mxfread/editratenum", nsManager).Value == "50" && xdoc.XPathSelectElement("mxfread/displaywidth", nsManager).Value == "1920" && xdoc.XPathSelectElement("mxfread/displayheight", nsManager).Value == "1080" &&
                     mxfColorInfoRange.Content.ToString() == "Legal"
                     && miColorInfoRange.Content.ToString() == "Legal"
                     && mxfColorInfoPrimaries.Content.ToString() == "BT.2020"
