@@ -259,7 +259,6 @@ namespace MXFReadGUI
             {
                 
                 XDocument xdoc = XDocument.Parse(xmlinfo);
-                XNamespace ns = xdoc.Root.GetDefaultNamespace();
                 // The namespace manager is empty, so the paths match only an unprefixed root named
                 // mxfread and children in no namespace.
                 XmlNamespaceManager nsManager = new XmlNamespaceManager(new NameTable());
@@ -279,7 +278,6 @@ namespace MXFReadGUI
             try
             {
                 XDocument xdoc = XDocument.Parse(xmlinfo);
-                XNamespace ns = xdoc.Root.GetDefaultNamespace();
                 XmlNamespaceManager nsManager = new XmlNamespaceManager(new NameTable());
 
                 mxfInfoCompany.Content = xdoc.XPathSelectElement("mxfread/company", nsManager).Value;
@@ -405,7 +403,6 @@ namespace MXFReadGUI
         /// </summary>
         private void DoComplianceCheck(XDocument xdoc)
         {
-            XNamespace ns = xdoc.Root.GetDefaultNamespace();
             XmlNamespaceManager nsManager = new XmlNamespaceManager(new NameTable());
 
             //JALRINO Tehno Compliance for XAVC Intra VBR 4K
